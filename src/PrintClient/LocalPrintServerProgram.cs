@@ -62,7 +62,7 @@ namespace PrintClient
 
                      
             // Detect PrintServer_Home
-            localPrintServerHome = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase).Replace("file:\\", "");
+            localPrintServerHome = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath);
 
             // Set on this process before any check, so the Java child started in run inherits
             // PRINTSERVER_HOME; the variable stays set even if a later check throws.

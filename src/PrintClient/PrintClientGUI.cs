@@ -725,7 +725,10 @@ namespace PrintClient
                     comboBox_printstyle.EndUpdate();
                     //printstyle alten Eintrag wiederherstellen. Eventuell nicht immer absolut exakt
                     //wegen unterschiedliche Anzahl an Stylesheets
-                    model.setPrintstyle(temp);
+                    if (temp != null)
+                    {
+                        model.setPrintstyle(temp);
+                    }
                 }
                 else
                 {
@@ -923,7 +926,7 @@ namespace PrintClient
         {
             if (logoNormal == null)
             {
-                logoNormal = Image.FromFile(Application.StartupPath + "\\icons\\firmenlogo.png");
+                logoNormal = Image.FromFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "icons", "firmenlogo.png"));
             }
             return logoNormal;
         }
@@ -932,7 +935,7 @@ namespace PrintClient
         {
             if (logoLight == null)
             {
-                logoLight = Image.FromFile(Application.StartupPath + "\\icons\\firmenlogo2.png");
+                logoLight = Image.FromFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "icons", "firmenlogo2.png"));
             }
             return logoLight;
         }

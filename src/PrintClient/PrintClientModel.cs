@@ -496,6 +496,10 @@ namespace PrintClient
       Stylesheet[] styles = null;
       try
       {
+        if ( getPrintServer() == null )
+        {
+          return null;
+        }
         styles = getPrintServer().getPrintStyles( system, queue, Constants.PDF_FILE );
       }
       catch ( Exception e )
