@@ -18,8 +18,9 @@ serve 21 printserver.py
 serve 25 smtp.py
 
 grep -q '^FileDevice Yes' /etc/cups/cups-files.conf || echo 'FileDevice Yes' >> /etc/cups/cups-files.conf
-pgrep -x cupsd > /dev/null || cupsd
-for _ in $(seq 50); do lpstat -r > /dev/null 2>&1 && break; sleep 0.2; done
+scheduler() { lpstat -r 2> /dev/null | grep -q '^scheduler is running'; }
+scheduler || cupsd
+for _ in $(seq 50); do scheduler && break; sleep 0.2; done
 for printer in Drucker_1 Drucker_2; do
   lpstat -p "$printer" > /dev/null 2>&1 || lpadmin -p "$printer" -E -v file:///dev/null
 done
