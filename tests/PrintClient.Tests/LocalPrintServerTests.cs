@@ -44,11 +44,9 @@ namespace PrintClient.Tests
             // The proxy reads the reason from the log's earlier entries: let it hold one run first.
             model.setPrintstyle("news.xsl");
             model.getPrintout();
-            String error = null;
-            model.Error += delegate (String message) { error = message; };
 
             model.setPrintstyle("fehlt.xsl");
-            Assert.Null(model.getPrintout());
+            String error = Stubs.lastError(model, () => Assert.Null(model.getPrintout()));
             Assert.StartsWith(Stubs.text("ERROR") + " " + Stubs.text("ERROR_LOCAL_PRINT") + "\nStylesheet not found: ", error);
             Assert.EndsWith("/fehlt.xsl", error);
 
@@ -57,8 +55,7 @@ namespace PrintClient.Tests
             try
             {
                 model.setPrintstyle("news.xsl");
-                Assert.Null(model.getPrintout());
-                Assert.Equal(Stubs.text("ERROR") + " " + Stubs.text("ERROR_LOCAL_PRINT") + "\nMissing file: fop.jar", error);
+                Assert.Equal(Stubs.text("ERROR") + " " + Stubs.text("ERROR_LOCAL_PRINT") + "\nMissing file: fop.jar", Stubs.lastError(model, () => Assert.Null(model.getPrintout())));
             }
             finally
             {

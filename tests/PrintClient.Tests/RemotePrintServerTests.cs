@@ -4,7 +4,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Windows.Forms;
 using Xunit;
 
 namespace PrintClient.Tests
@@ -40,34 +39,26 @@ namespace PrintClient.Tests
             Assert.Contains("<system>NEWS</system>", File.ReadAllText(Path.Combine(model.getDirectory(), files[1])));
         }
 
-        static String lastError(PrintClientModel model, Action job)
-        {
-            String error = null;
-            model.Error += delegate (String message) { error = message; };
-            job();
-            return error;
-        }
-
         [Fact]
         public void errorsSayWhatWentWrong()
         {
             PrintClientModel model = Stubs.model("OFFAIR", "SHOW.RUNDOWN");
-            Assert.Equal(Stubs.text("PRINTSERVER_OFFLINE") + "OFFAIR", lastError(model, () => Assert.Equal(-1, model.getSystemStatus())));
+            Assert.Equal(Stubs.text("PRINTSERVER_OFFLINE") + "OFFAIR", Stubs.lastError(model, () => Assert.Equal(-1, model.getSystemStatus())));
 
             model = Stubs.model("BADPASS", "SHOW.RUNDOWN");
-            Assert.Equal(Stubs.text("COULD_NOT_CONNECT") + "BADPASS", lastError(model, () => model.getSystemStatus()));
+            Assert.Equal(Stubs.text("COULD_NOT_CONNECT") + "BADPASS", Stubs.lastError(model, () => model.getSystemStatus()));
 
             model = Stubs.model("WIRE", "SHOW.RUNDOWN");
-            Assert.Equal(Stubs.text("SYSTEM_NOT_CONFIGURED") + "WIRE", lastError(model, () => model.getSystemStatus()));
+            Assert.Equal(Stubs.text("SYSTEM_NOT_CONFIGURED") + "WIRE", Stubs.lastError(model, () => model.getSystemStatus()));
 
             model = Stubs.model("ARCHIV", "SHOW.RUNDOWN");
             model.setPrintstyle("archiv.xsl");
             Assert.Equal(Constants.OFFLINE, model.getSystemStatus());
-            Assert.Equal(Stubs.text("ERROR") + " " + Stubs.text("SYSTEM_OFFLINE") + "ARCHIV", lastError(model, () => Assert.Null(model.getPrintout())));
+            Assert.Equal(Stubs.text("ERROR") + " " + Stubs.text("SYSTEM_OFFLINE") + "ARCHIV", Stubs.lastError(model, () => Assert.Null(model.getPrintout())));
 
             model = Stubs.model("NEWS", "SHOW.RUNDOWN");
             model.setPrintstyle("missing.xsl");
-            Assert.Equal(Stubs.text("ERROR") + " The style missing.xsl is not offered for the system NEWS.", lastError(model, () => Assert.Null(model.getPrintout())));
+            Assert.Equal(Stubs.text("ERROR") + " The style missing.xsl is not offered for the system NEWS.", Stubs.lastError(model, () => Assert.Null(model.getPrintout())));
         }
     }
 }

@@ -27,6 +27,17 @@ namespace PrintClient.Tests
             return PrintClientResourceManager.getResources().GetString(key);
         }
 
+        /// <summary>
+        /// The last error that the model reports while job runs.
+        /// </summary>
+        public static String lastError(PrintClientModel model, Action job)
+        {
+            String error = null;
+            model.Error += delegate (String message) { error = message; };
+            job();
+            return error;
+        }
+
         public static Control control(Form form, String name)
         {
             return form.Controls.Find(name, true)[0];
