@@ -98,8 +98,9 @@ namespace PrintClient
                 // The home sits under a subkey named after the version, e.g. Java Runtime
                 // Environment\1.6; any failure on the way, including no JRE, is wrapped once more.
                 reg = Registry.LocalMachine.OpenSubKey(keyHome + "\\" + currentVersion);
-                javaHome = reg.GetValue(valueJavaHome).ToString();
+                Object home = reg.GetValue(valueJavaHome);
                 reg.Close();
+                javaHome = home.ToString();
             }
             catch (Exception e)
             {

@@ -123,6 +123,7 @@ namespace PrintClient
                 // bare catch reports as the same codepage error as any registry failure.
                 RegistryKey key = Registry.LocalMachine.OpenSubKey(Constants.REG_KEY_PRINTCLIENT);
                 Object encoding = key.GetValue(Constants.REG_VALUE_LOCAL_PS_CODEPAGE);
+                key.Close();
                 localCodePage = encoding.ToString();
             }
             catch
@@ -164,6 +165,7 @@ namespace PrintClient
             // every line has been forwarded when run returns; the caller's thread blocks
             // meanwhile.
             localPrintServerProcess.WaitForExit();
+            localPrintServerProcess.Close();
            
         }
 

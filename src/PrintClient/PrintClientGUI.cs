@@ -683,7 +683,7 @@ namespace PrintClient
         {
             setBlockUser(bool.TrueString);
 
-            comboBox_printstyle.DataSource = null;
+            this.Invoke(new MethodInvoker(delegate { comboBox_printstyle.DataSource = null; }));
 
             int systemStatus = model.getSystemStatus();
             if (systemStatus != -1)

@@ -37,7 +37,14 @@ namespace PrintClient
 
     ~PrintClientModel()
     {
-      clearDirectory();
+      try
+      {
+        clearDirectory();
+      }
+      catch ( Exception )
+      {
+        /* No folder to clear; an exception here would end the process */
+      }
     }
    
     /// <summary>
@@ -175,6 +182,7 @@ namespace PrintClient
         process.StartInfo = info;
         process.Start();
         process.WaitForExit();
+        process.Close();
       }
 
       if ( pp != null && !pp.HasExited )

@@ -74,7 +74,7 @@ namespace PrintClient
 
       try
       {
-        ftpClient.login();
+        connect();
       }
       catch ( Exception )
       {
@@ -647,6 +647,8 @@ namespace PrintClient
       if ( availableStylesheets != null && availableStylesheets != "" )
       {
         int pos1 = availableStylesheets.IndexOf( "[" + system + "]" );
+        if ( pos1 == -1 )
+          return "";
         pos1 = pos1 + system.Length + 2;
         int pos2 = availableStylesheets.IndexOf( "[", pos1 );
 

@@ -20,6 +20,7 @@ namespace PrintClient.Tests
         {
             Assert.Equal(new[] { "news.xsl", "rundown.xsl" }, names(Stubs.model("NEWS", "SHOW.RUNDOWN").getStylesheets("NEWS")));
             Assert.Equal(new[] { "news.xsl", "script.xsl" }, names(Stubs.model("NEWS", "WIRES.ALL").getStylesheets("NEWS")));
+            Assert.Empty(Stubs.model("NEWS", "SHOW.RUNDOWN").getStylesheets("SPORT"));
         }
 
         [Fact]
