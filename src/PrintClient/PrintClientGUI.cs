@@ -97,7 +97,7 @@ namespace PrintClient
                 getEmailClient().setEmailAdress(textBox_mail.Text);
             }
 
-            if (model.getFiletype() == 2)
+            if (model.getFiletype() == Constants.PDF_AND_XML_REQUEST)
             {
                 checkBox_attachXML.Checked = true;
             }

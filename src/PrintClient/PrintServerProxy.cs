@@ -319,7 +319,7 @@ namespace PrintClient
       /* Go to OUTPUT_DIR and retrive a new lock file and the pdf file from iNews */
       cd( Constants.OUTPUT_DIR );
       ftpClient.setBinaryMode( true );
-      String lockFile = fileName[0] + ".lck";
+      String lockFile = fileName[0] + Constants.LOCK_FILE;
 
       /* If lockFile exists, wait for it to be removed, then download file. */
       bool success = false;
