@@ -625,8 +625,7 @@ namespace PrintClient
 
             String system_raw = strData.Substring(searchstart + 7, searchstop - (searchstart + 7));
 
-            String system_temp = system_raw.Substring(1, system_raw.LastIndexOf("]") - 1);
-            String system_ip = system_temp;
+            String system_ip = system_raw.Substring(1, system_raw.LastIndexOf("]") - 1);
 
             this.textBox_system.Text = system_ip;
         }
@@ -663,12 +662,10 @@ namespace PrintClient
             String queue;
 
             //Systemname extrahieren
-            String system_temp = temp.Substring(1, temp.LastIndexOf("]") - 1);
-            system_ip = system_temp;
+            system_ip = temp.Substring(1, temp.LastIndexOf("]") - 1);
 
             //Queuename extrahieren
-            String queue_temp = temp.Substring(temp.LastIndexOf("]") + 1);
-            queue = queue_temp;
+            queue = temp.Substring(temp.LastIndexOf("]") + 1);
 
             this.textBox_system.Text = system_ip;
             this.textBox_queue.Text = queue;
